@@ -90,6 +90,9 @@ namespace Sage.UI.AppShell
 		{
             _appShell = appshell;
 			InitializeComponent();
+			// Under Mono a form's InvokeRequired stays false until its handle creation has finished,
+			// after Load. Creating it here lets a worker that completes during Load marshal its event.
+			CreateHandle();
 		}
 		
         public ITask ValidatedReportTask
