@@ -96,7 +96,8 @@ namespace Sage.UI.AppShell
             _appshell   = appshell;
             _id         = contentWindowId;
             
-            _report = new Report();
+            _report = report;
+            _reportCached = true;
             _report.InitReport += new EventHandler(ReportLoaded);
             
             InitializeComponent();
