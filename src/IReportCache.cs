@@ -1,5 +1,3 @@
-using System;
-
 namespace Sage.UI.AppShell
 {
 	/// <summary>
