@@ -37,9 +37,10 @@ namespace Sage.UI.AppShell.Tests
 		public void TheValidationFormAbortsOnABadFileWithAMessageTitledByTheShell()
 		{
 			ReportValidationForm form = new ReportValidationForm(Shell);
-			form.ReportFile = Write("notes.txt", "not a report");
+			string notes = Write("notes.txt", "not a report");
+			form.ReportFile = notes;
 			// Once warm, the worker refuses the file before the form's Load has returned.
-			Validate(Path.Combine(Folder, "notes.txt"));
+			Validate(notes);
 
 			Assert.Equal(DialogResult.Abort, form.ShowDialog());
 			Assert.Null(form.ValidatedReportTask);

@@ -108,17 +108,18 @@ namespace Sage.UI.AppShell.ExampleHost
 
 		private void RefreshTask(object sender, EventArgs e)
 		{
-			if (Current != null && Current.Item1.Task is IReportCache)
+			IReportCache cache = Current == null ? null : Current.Item1.Task as IReportCache;
+			if (cache != null)
 			{
-				((IReportCache)Current.Item1.Task).Refresh();
+				cache.Refresh();
 			}
 		}
 
 		private void CloseTask(object sender, EventArgs e)
 		{
-			if (Current != null && Current.Item2.CanClose())
+			IContentWindow window = Current == null ? null : Current.Item2;
+			if (window != null && window.CanClose())
 			{
-				IContentWindow window = Current.Item2;
 				window.Close();
 				_shell.ContentWindows.Remove(window.ID);
 				_tabs.TabPages.Remove(_tabs.SelectedTab);
