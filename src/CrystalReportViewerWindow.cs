@@ -64,9 +64,9 @@ namespace Sage.UI.AppShell
 
         public void Refresh()
         {
-            // A cached report takes precedence. The form's own report is refreshed only when no
-            // cache is set.
-            if (_reportCache != null)
+            // Once the form exists, its own report is the one shown and refreshed. Before that,
+            // the cached report that the form will be built from is refreshed.
+            if (_reportCache != null && _internalWindow == null)
             {
                 // Refresh the cached report
                 _reportCache.Document.Refresh();

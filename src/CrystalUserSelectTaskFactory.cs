@@ -65,8 +65,11 @@ namespace Sage.UI.AppShell
                 {
                     retVal = new TaskReference(validatorForm.ValidatedReportTask);
                 }
+
+                validatorForm.Dispose();
             }
 
+            theFileDialog.Dispose();
             return retVal;
         }
 

@@ -420,15 +420,19 @@ namespace Sage.UI.AppShell
                 // Destroy the report since it errored out.
                 _report.Dispose();
 
-                // show the report viewer.
-                this._reportStatusLbl.Hide();
-                this._crystalReportViewer.Show();
-                
-                // Reset the cursor state.
-                Cursor = Cursors.Default;
+                // The controls, cursor and content window belong to the UI thread.
+                Invoke((ProcessReportDelegate) delegate
+                {
+                    // show the report viewer.
+                    this._reportStatusLbl.Hide();
+                    this._crystalReportViewer.Show();
+                    
+                    // Reset the cursor state.
+                    Cursor = Cursors.Default;
 
-                // close the window
-                CloseContentWindow();
+                    // close the window
+                    CloseContentWindow();
+                });
             }
 		}
 

@@ -96,6 +96,9 @@ namespace Sage.UI.AppShell
 			}
 			catch (Exception e) 
 			{
+				// A task that failed part way is not handed on.
+				m_reportTask = null;
+
 				// The inner exception's message is preferred. Otherwise the outer message and
 				// stack trace are reported.
 				if (e.InnerException != null)

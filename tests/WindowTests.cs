@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using CrystalDecisions.Windows.Forms;
 using Sage.Business.Reporting;
@@ -91,7 +92,8 @@ namespace Sage.UI.AppShell.Tests
 		[Fact]
 		public void RefreshThroughTheTaskGivesTheWindowANewlyLoadedReport()
 		{
-			CrystalReportTask task = Validate(Write("Sales.rpt", "[Report]", "Title=Sales")).ReportTask;
+			Write("Orders", "order 1");
+			CrystalReportTask task = Validate(Write("Sales.rpt", "[Report]", "Title=Sales", "Table=Orders")).ReportTask;
 			IReportCache window = (IReportCache)task.Open();
 			object validated = window.ReportCache;
 
@@ -99,6 +101,15 @@ namespace Sage.UI.AppShell.Tests
 
 			Assert.NotSame(validated, window.ReportCache);
 			Assert.Equal("Sales", ((Report)window.ReportCache).Document.SummaryInfo.ReportTitle);
+
+			// Once shown, the report on the form is the one refreshed.
+			IContentWindow shown = (IContentWindow)window;
+			shown.Show();
+			Assert.True(Pump(() => ViewerOf(shown).Text.Contains("order 1")));
+			Write("Orders", "order 2");
+			((IReportCache)task).Refresh();
+			Assert.Equal(new[] { "order 2" }, FormOf(shown).CachedReport.Document.Tables[0].ReadRows());
+			shown.Close();
 		}
 
 		[Fact]
@@ -107,8 +118,12 @@ namespace Sage.UI.AppShell.Tests
 			SetDataFolder("empty");
 			string file = Write("Sales.rpt", "[Report]", "Table=Orders");
 			CrystalReportViewerWindow window = Show(file);
+			CrystalReportViewer viewer = ViewerOf(window);
+			int viewerShownOn = 0;
+			viewer.VisibleChanged += delegate { if (viewer.Visible) viewerShownOn = Thread.CurrentThread.ManagedThreadId; };
 
 			Assert.True(Pump(() => Shell.ContentWindows.Item(window.ID) == null));
+			Assert.Equal(Thread.CurrentThread.ManagedThreadId, viewerShownOn);
 			Assert.Equal(new[] { "Test Shell" }, MessageBoxTitles);
 			Assert.Contains(string.Format(Strings.ReportCouldNotBeOpenedDataMissingFormat, file), Log.ToString());
 
