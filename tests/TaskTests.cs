@@ -7,7 +7,7 @@ using Xunit;
 namespace Sage.UI.AppShell.Tests
 {
 	/// <summary>
-	/// Picking, validating and opening a report: jobs 1 to 4.
+	/// Picking, validating and opening a report.
 	/// </summary>
 	public class TaskTests : Fixture
 	{

@@ -12,7 +12,7 @@ using Xunit;
 namespace Sage.UI.AppShell.Tests
 {
 	/// <summary>
-	/// Showing, reloading and refreshing a report in its window: jobs 5 to 8.
+	/// Showing, reloading and refreshing a report in its window.
 	/// </summary>
 	public class WindowTests : Fixture
 	{
