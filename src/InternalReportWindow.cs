@@ -242,9 +242,9 @@ namespace Sage.UI.AppShell
 		{
 			ApplyTheme();
 			ShowLabel();
-			// A one-shot timer: it fires after 50 ms, and a period of -1 turns off repeats. The
+			// A one-shot timer: it fires after 50 ms, and an infinite period turns off repeats. The
 			// callback runs on a thread-pool thread.
-			_reportTimer = new System.Threading.Timer(new TimerCallback(ReportTrigger), null, 50, -1);
+			_reportTimer = new System.Threading.Timer(new TimerCallback(ReportTrigger), null, 50, Timeout.Infinite);
 		}
 
 		private void InternalReportWindow_Load(object sender, System.EventArgs e)
@@ -252,7 +252,7 @@ namespace Sage.UI.AppShell
 			ApplyTheme();
 			ShowLabel();
 			// The same one-shot 50 ms load as after a data folder change.
-			_reportTimer = new System.Threading.Timer(new TimerCallback(ReportTrigger), null, 50, -1);
+			_reportTimer = new System.Threading.Timer(new TimerCallback(ReportTrigger), null, 50, Timeout.Infinite);
 		}
 		
 		/// <summary>
