@@ -57,7 +57,7 @@ namespace Sage.UI.AppShell
         private System.ComponentModel.Container components = null;
 		#endregion
 		
-		#region SerializationInfo Constructor/Destructor
+		#region Constructor/Destructor
 		/// <summary>
         /// Creates the window for a report file.
 		/// </summary>
