@@ -120,7 +120,7 @@ namespace Sage.UI.AppShell
                 report.Load(contentWindow.GetDocumentName());
                 contentWindow.ReportCache = report;
 
-                ((IReportCache)contentWindow).Refresh();
+                contentWindow.Refresh();
             }
         }
 	}
