@@ -229,8 +229,8 @@ namespace Sage.UI.AppShell
 		{
 			if (appshell == null)
 			{
-				string argName = Strings.NullAppShellInterfacePasssedToCrystalReportViewer;
-				throw new ArgumentNullException("appshell", argName);
+				string errorMessage = Strings.NullAppShellInterfacePasssedToCrystalReportViewer;
+				throw new ArgumentNullException("appshell", errorMessage);
 			}
 		}
 		
@@ -240,8 +240,8 @@ namespace Sage.UI.AppShell
 			if (arguments == null || 
 				arguments.Length == 0)
 			{
-				string argName = Strings.EmptyOrNullArgumentsStringPassedToCrystalReportViewer;
-				throw new ArgumentNullException("arguments", argName);
+				string errorMessage = Strings.EmptyOrNullArgumentsStringPassedToCrystalReportViewer;
+				throw new ArgumentNullException("arguments", errorMessage);
 			}
 		}
 		#endregion
